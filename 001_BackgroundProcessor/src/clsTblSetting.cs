@@ -1,4 +1,3 @@
-using Interop.UpwardBlowfish;
 using System;
 using System.Data.OleDb;
 using System.Text;
