@@ -190,12 +190,22 @@ namespace System.Data.OleDb
             SelectCommand = NewSelectCommand;
         }
 
+        // like the real adapter, opens a closed connection for the fill and closes it again
         public int Fill(DataSet Data)
         {
-            using (SQLiteCommand Command = SelectCommand.Prepare())
-            using (SQLiteDataAdapter Adapter = new SQLiteDataAdapter(Command))
+            bool Opened = SelectCommand.Connection.Inner == null;
+            if (Opened) SelectCommand.Connection.Open();
+            try
             {
-                return Adapter.Fill(Data);
+                using (SQLiteCommand Command = SelectCommand.Prepare())
+                using (SQLiteDataAdapter Adapter = new SQLiteDataAdapter(Command))
+                {
+                    return Adapter.Fill(Data);
+                }
+            }
+            finally
+            {
+                if (Opened) SelectCommand.Connection.Dispose();
             }
         }
 
