@@ -467,9 +467,9 @@ namespace BackgroundProcessor
         }
       finally
         {
+        // the early returns above come through here too, so a refusal is shown
+        EndSync();
         }
-
-      EndSync();
 
       return blnReturn;
 

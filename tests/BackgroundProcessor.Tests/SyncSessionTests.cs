@@ -93,6 +93,7 @@ namespace BackgroundProcessor.Tests
             Assert.True(License.TestLicenseProperties());
             Assert.False(License.StartLicenseSync());
             Assert.Contains("No license is available", License.LastError);
+            Assert.Contains("LICENSE SYNC ERROR(S) DETECTED", Env.LogText());
             Assert.False(File.Exists(License.LicenseFile));
             Assert.Equal(clsLicense.eLicenseStatus.Unlicensed, License.LicenseStatus);
         }
