@@ -197,6 +197,8 @@ namespace BackgroundProcessor
 
       byte retries = 0;
 
+      LogConsole(Msg);
+
       if (string.IsNullOrEmpty(FileName)) return;
 
       while (true)
@@ -415,6 +417,23 @@ namespace BackgroundProcessor
 
     public static void LogPerformance(string msg, eLogLevel Level)
       {
+
+      // Log the message with the processor use, and the available memory when asked for
+
+      if (LogLevel < Level) return;
+
+      try
+        {
+        string strMsg = msg + " - CPU: " + (clsObjects.CPUCounter == null ? 0 : clsObjects.CPUCounter.NextValue()).ToString("0") + "%";
+
+        if (LogMemAvailable) strMsg = strMsg + " - Memory Available: " + clsObjects.GetAvailableRAM().ToString() + " MB";
+
+        LogTextWithDate("Performance: " + strMsg);
+        }
+      catch (Exception ex)
+        {
+        LogUnhandled(ex, "clsLog - LogPerformance");
+        }
 
       }
 

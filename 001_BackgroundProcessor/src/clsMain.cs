@@ -177,6 +177,8 @@ namespace BackgroundProcessor
                 LoadLicense();
                 SetupProcessTimer();
                 EnableProcessTimer();
+                SetupMonitorTimer();
+                EnableMonitorTimer();
 
                 RefreshMainForm();
 
@@ -607,6 +609,8 @@ namespace BackgroundProcessor
                 clsCommon.MakeFolder(clsObjects.SendToServerPath);
                 clsCommon.MakeFolder(clsObjects.DBSendToServerPath);
                 clsCommon.MakeFolder(clsObjects.TempPath);
+
+                clsLog.PurgeLogFile();
 
                 // save a log entry for this process
                 IniFile objIni = new IniFile(clsObjects.INIStatusFileName);
