@@ -155,9 +155,7 @@ namespace galsadex.localdb
                         try
                         {
                             
-                            // The loop stops at FieldCount - 1, so the last column of every row is
-                            // never written.
-                            for (int ifld = 0; ifld < dr.FieldCount - 1; ifld++)
+                            for (int ifld = 0; ifld < dr.FieldCount; ifld++)
                             {
                                 src_fldname = colnames[ifld];
                                 src_fldvalue = "";
