@@ -12,7 +12,15 @@ namespace BackgroundProcessor
             Application.SetCompatibleTextRenderingDefault(false);
             clsObjects.CommandLine = new clsCommandLine(args);
             clsObjects.MainForm = new frmMain();
-            Application.Run(clsObjects.MainForm);
+            try
+            {
+                Application.Run(clsObjects.MainForm);
+            }
+            catch (ObjectDisposedException) when (clsObjects.MainForm.IsDisposed)
+            {
+                // the form closed itself while loading (/ProcessExit, /Exit or a failed start),
+                // which Mono's message loop reports this way
+            }
         }
     }
 }
