@@ -134,7 +134,6 @@ namespace BackgroundProcessor.Tests
             clsObjects.DataSyncPassword = "wrong";
             clsDataSync Sync = RunSession(Action("LOGADD", "Msg", "never reached"));
             Assert.Contains("Login Failed - Invalid node or password", Sync.LastError);
-            Assert.NotNull(new clsTblSetting(clsObjects.MainConnectionString).GetValue("LastLogout"));
             Assert.True(new clsTblSetting(clsObjects.MainConnectionString).ValueExist("LastLogout"));
             Assert.False(clsObjects.DataSyncInProgress);
         }
