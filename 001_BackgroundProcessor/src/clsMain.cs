@@ -157,7 +157,8 @@ namespace BackgroundProcessor
                     clsDisplay.Note("Background process will be run and then the program will exit");
                     // This is a single pass with fromTimer false, so licence and data sync run
                     // whatever their Auto settings. No process timer exists on this path, so it is
-                    // never restarted.
+                    // never restarted. The licence is loaded first, as in the "Load" region below.
+                    LoadLicense();
                     RunBackgroundProcess(false);
                     // Returns false with an empty ErrorMsg after the one-time run. The other false
                     // results set ErrorMsg.

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace BackgroundProcessor
 {
@@ -124,7 +125,8 @@ namespace BackgroundProcessor
 				{
 
 					System.IO.DirectoryInfo myFolder = new System.IO.DirectoryInfo(folder);
-					System.IO.FileInfo[] myFiles = myFolder.GetFiles(filespec, System.IO.SearchOption.TopDirectoryOnly);
+					// Each pipe-separated spec (e.g. "*.log|*.evt") is listed in turn; a file two specs match is listed once.
+					System.IO.FileInfo[] myFiles = filespec.Split('|').SelectMany(spec => myFolder.GetFiles(spec, System.IO.SearchOption.TopDirectoryOnly)).GroupBy(fi => fi.Name).Select(group => group.First()).ToArray();
 
 					// Each file is inserted as a new row with Action None. Existing rows are never
 					// checked, so filling twice adds duplicate rows.

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Windows.Forms;
 using BackgroundProcessor;
 using Xunit;
 
@@ -87,33 +86,6 @@ namespace BackgroundProcessor.Tests
             Assert.Equal(2002L, ini.ReadLong("DataSync", "NodeID"));
             Assert.Equal(45, ini.ReadInt("DataSync", "TimerMinutes"));
             Assert.Equal("typed-password", new BlowfishSimple(clsObjects.INIEncryptionKey).Decrypt(ini.Read("DataSync", "Password")));
-        }
-
-        [Fact]
-        public void StartWithProcessExitRunsOneBackgroundPassAndReturnsFalseWithoutMessage()
-        {
-            string strFolder = clsCommon.AddLastBackSlash(Application.StartupPath).Replace("\\", "/");
-            WriteProgramINI(strFolder, "30");
-            Env.MakeMainDB();
-            File.WriteAllText(strFolder + "Materials Manager.ini", "[Computer]\r\nType=1\r\n[Files]\r\nDatabaseFile=" + Env.MainDBFile + "\r\n");
-            File.Delete(strFolder + "BackgroundProcessorStatus.ini");
-            clsObjects.CommandLine = new clsCommandLine(new[] { "/ProcessExit" });
-            try
-            {
-                string strMessage;
-                Assert.False(clsMain.StartApp(out strMessage));
-                Assert.Equal("", strMessage);
-                Assert.True(clsObjects.OneTimeThenExit);
-
-                IniFile status = new IniFile(strFolder + "BackgroundProcessorStatus.ini");
-                Assert.True(clsCommon.IsDate(status.Read("Background", "LastRun")));
-                Assert.Equal("0", status.Read("Background", "FromTimer"));
-                Assert.False(clsObjects.BackgroundRunning);
-            }
-            finally
-            {
-                clsObjects.CommandLine = new clsCommandLine(new string[] { });
-            }
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Windows.Forms;
 using BackgroundProcessor;
 using SyncServer;
 using Xunit;
@@ -99,6 +100,36 @@ namespace BackgroundProcessor.Tests
         }
 
         [Fact]
+        public void StartWithProcessExitAsksTheLicenseServerInItsOneBackgroundPass()
+        {
+            string strFolder = clsCommon.AddLastBackSlash(Application.StartupPath).Replace("\\", "/");
+            File.WriteAllText(strFolder + "BackgroundProcessor.ini", "[DataSync]\r\nTimerMinutes=30\r\nNodeID=1001\r\nIP=127.0.0.1\r\nPort=" + DataPort +
+                "\r\n\r\n[LicenseSync]\r\nTimerMinutes=60\r\nIP=127.0.0.1\r\nPort=" + LicensePort +
+                "\r\nPassword=" + new BlowfishSimple(clsObjects.INIEncryptionKey).Encrypt("licence-password") + "\r\n");
+            File.WriteAllText(strFolder + "Materials Manager.ini", "[Computer]\r\nType=1\r\n[Files]\r\nDatabaseFile=" + Env.MainDBFile + "\r\n");
+            File.Delete(strFolder + "BackgroundProcessorStatus.ini");
+            File.Delete(strFolder + "Logs/BackgroundProcessor.log");
+            clsObjects.CommandLine = new clsCommandLine(new[] { "/ProcessExit" });
+            try
+            {
+                string strMessage;
+                Assert.False(clsMain.StartApp(out strMessage));
+                Assert.Equal("", strMessage);
+                Assert.True(clsObjects.OneTimeThenExit);
+
+                IniFile status = new IniFile(strFolder + "BackgroundProcessorStatus.ini");
+                Assert.True(clsCommon.IsDate(status.Read("Background", "LastRun")));
+                Assert.Equal("0", status.Read("Background", "FromTimer"));
+                Assert.False(clsObjects.BackgroundRunning);
+                Assert.Contains("No license is available for this node", File.ReadAllText(strFolder + "Logs/BackgroundProcessor.log"));
+            }
+            finally
+            {
+                clsObjects.CommandLine = new clsCommandLine(new string[] { });
+            }
+        }
+
+        [Fact]
         public void LicenseFileCheckRefusesMissingOtherNodeAndExpiredFiles()
         {
             clsLicense License = new clsLicense(clsObjects.INIEncryptionKey);
@@ -186,14 +217,17 @@ namespace BackgroundProcessor.Tests
             File.WriteAllText(Updates + "report.rpt", "new report");
             File.WriteAllText(Updates + "form.frm", "new form");
             File.WriteAllText(Local + "old.rpt", "to be deleted");
+            File.WriteAllText(Local + "old.frm", "to be deleted");
 
             clsDataSync Sync = RunSession(Action("CHECKFORFILEUPDATES", "LocalFolder", Local + "Zip/", "ServerFolder", Updates, "FileSpec", "*.frm", "DoZip", "1"),
-                Action("CHECKFORFILEUPDATESDB", "LocalFolder", Local, "ServerFolder", Updates, "FileSpec", "*.rpt", "DeleteClient", "1",
+                Action("CHECKFORFILEUPDATESDB", "LocalFolder", Local, "ServerFolder", Updates, "FileSpec", "*.rpt|*.frm", "DeleteClient", "1",
                        "DBUploadFolder", ServerFolder + "FileLists/", "DBUploadFile", "1001.db"));
             AssertSessionOK(Sync);
             Assert.Equal("new form", File.ReadAllText(Local + "Zip/form.frm"));
             Assert.Equal("new report", File.ReadAllText(Local + "report.rpt"));
+            Assert.Equal("new form", File.ReadAllText(Local + "form.frm"));
             Assert.False(File.Exists(Local + "old.rpt"));
+            Assert.False(File.Exists(Local + "old.frm"));
 
             // a file with the server's size and date is not sent again
             DateTime dtReport = File.GetLastWriteTime(Local + "report.rpt");
