@@ -854,8 +854,8 @@ namespace BackgroundProcessor
 		#region "area used to get size of a table"
 
 		/// <summary>
-		/// Returns 0 both for an empty table and after an error, so a caller cannot tell the two
-		/// apart. WhereClause is added as raw SQL.
+		/// Returns -1 after an error, so a caller can tell it from an empty table. WhereClause is
+		/// added as raw SQL.
 		/// </summary>
 		public int RowCount(string WhereClause)
 		{
@@ -884,7 +884,7 @@ namespace BackgroundProcessor
 			catch (System.Exception ex)
 			{
 				clsDisplay.Unhandled(ex, TableName);
-				return 0;
+				return -1;
 			}
 			finally
 			{

@@ -284,6 +284,7 @@ public bool CheckForFileUpdatesDB(clsStringCode ServerCode)
     catch (System.Exception e)
     {
         Unhandled(e, "clsDataSync - CheckForFileUpdatesDB");
+        goto ExitFunction;
     }
 
     if (FileCount > 0) Note("      Files Processed: " + FileCount.ToString("#,0"));

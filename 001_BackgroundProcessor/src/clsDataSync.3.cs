@@ -368,6 +368,7 @@ namespace BackgroundProcessor
                     }
 
                     LogDebug("Rows Updated: " + RowCount);
+                    RowCount = clsDBSQLite.RowCount(conn, TableName, "");
                     clsDBSQLite.DBClose(conn);
                 }
 
@@ -848,10 +849,10 @@ namespace BackgroundProcessor
 
                         clsStringCode tmpCode2 = new clsStringCode(InfoCode, "");
 
-                        SyncFailed(tmpCode2.GetString("Msg"));
                         if (!Fail1)
                         {
                             // the upload has failed...
+                            SyncFailed(tmpCode2.GetString("Msg"));
                             goto CloseBye;
                         }
 

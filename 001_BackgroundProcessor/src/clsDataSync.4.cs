@@ -136,9 +136,9 @@ namespace BackgroundProcessor
             }
 
             string sNewFileName = ServerCode.GetString("NewFileName");
-            if (string.IsNullOrEmpty(sTargetFolder))
+            if (string.IsNullOrEmpty(sNewFileName))
             {
-                SyncFailed("clsDataSync - RenameFile - blank target folder");
+                SyncFailed("clsDataSync - RenameFile - blank new file name");
                 goto PROC_EXIT;
             }
 

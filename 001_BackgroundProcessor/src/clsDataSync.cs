@@ -365,7 +365,7 @@ namespace BackgroundProcessor
                 ClientCode.AddField("SoftwareVersion", clsObjects.SoftwareVersion);
                 ClientCode.AddField("DBVersion", clsObjects.DBVersion);
                 ClientCode.AddField("NetVersion", Environment.Version.ToString());
-                ClientCode.AddField("RebootMinutes", Environment.TickCount / 1000 / 60);
+                ClientCode.AddField("RebootMinutes", (uint)Environment.TickCount / 1000 / 60);
                 ClientCode.AddField("OSMajorVersion", Environment.OSVersion.Version.Major);
                 ClientCode.AddField("OSMinorVersion", Environment.OSVersion.Version.Minor);
                 ClientCode.AddField("OSBuildVersion", Environment.OSVersion.Version.Build);
@@ -410,7 +410,7 @@ namespace BackgroundProcessor
                     }
 
                     DateTime LogoutDate = response.GetDateTime("LogoutDate");
-                    SyncSettings.SetValue("LastLogout", LogoutDate, false);
+                    if (!string.IsNullOrEmpty(response.GetString("LogoutDate"))) SyncSettings.SetValue("LastLogout", LogoutDate, false);
 
                     string NewSyncUniqueID = response.GetString("SyncUniqueID");
                     if (!string.IsNullOrEmpty(NewSyncUniqueID))

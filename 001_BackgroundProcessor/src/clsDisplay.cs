@@ -28,7 +28,7 @@ namespace BackgroundProcessor
 		private const int MF_DISABLED = 0x2;
 
 		[DllImport("user32.Dll")]
-		public static extern IntPtr RemoveMenu(int hMenu, int nPosition, long wFlags);
+		public static extern IntPtr RemoveMenu(int hMenu, int nPosition, int wFlags);
 		[DllImport("User32.Dll")]
 		public static extern IntPtr GetSystemMenu(int hWnd, bool bRevert);
 		[DllImport("User32.Dll")]
@@ -386,7 +386,7 @@ namespace BackgroundProcessor
 			}
 			catch (Exception e)
 			{
-				Unhandled(e, "clsDisplay - " + "LogMainWindow");
+				clsLog.LogUnhandled(e, "clsDisplay - " + "LogMainWindow");
 			}
 		}
 

@@ -205,10 +205,11 @@ namespace BackgroundProcessor
         {
         try
           {
-          StreamWriter sw1 = File.AppendText(FileName);
-          sw1.WriteLine(Msg);
-          sw1.Close();
-          sw1 = null;
+          using (StreamWriter sw1 = File.AppendText(FileName))
+            {
+            sw1.WriteLine(Msg);
+            sw1.Close();
+            }
           }
         catch
           {
@@ -398,7 +399,7 @@ namespace BackgroundProcessor
     public static void DeleteWindowsEventSource()
       {
 
-      // This removes the associated event source and its log
+      // This removes the associated event source, and its log unless that is the shared Application log
 
       if (!LogToOSEvent) return;
 
@@ -406,7 +407,7 @@ namespace BackgroundProcessor
         {
         string LogName = System.Diagnostics.EventLog.LogNameFromSourceName(clsObjects.ServerName, ".");
         System.Diagnostics.EventLog.DeleteEventSource(clsObjects.ServerName);
-        System.Diagnostics.EventLog.Delete(LogName);
+        if (LogName != "Application") System.Diagnostics.EventLog.Delete(LogName);
         }
 
       }

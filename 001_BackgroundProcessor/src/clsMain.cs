@@ -337,6 +337,7 @@ namespace BackgroundProcessor
                 clsObjects.DisableBackgroundCheckBox = objIni.ReadBool("Background", "StartDisabled");
 
                 int Temp = objIni.ReadByte("Log", "Level");
+                clsLog.LogLevel = (clsLog.eLogLevel)Temp;
 
                 clsLog.LogMemAvailable = objIni.ReadBool("Log", "MemAvailable");
                 clsObjects.LogBackgroundEvent = objIni.ReadBool("Log", "BackgroundEvent");
@@ -363,14 +364,13 @@ namespace BackgroundProcessor
                     blnSuccess = false;
                 }
 
-                blnSuccess = true;
-
                 #endregion
 
             }
             catch (Exception ex)
             {
                 clsDisplay.Unhandled(ex, "LoadINI");
+                blnSuccess = false;
             }
 
             return blnSuccess;
@@ -380,7 +380,7 @@ namespace BackgroundProcessor
         // saves settings to the INI
         public static bool SaveINI()
         {
-            bool blnSuccess = true;
+            bool blnSuccess = false;
 
             try
             {
@@ -425,7 +425,7 @@ namespace BackgroundProcessor
         // saves the run state to the INI
         public static bool UpdateINIRunState(bool IsRunning)
         {
-            bool blnSuccess = true;
+            bool blnSuccess = false;
             try
             {
 
@@ -650,8 +650,9 @@ namespace BackgroundProcessor
             {
 
                // This runs on every exit path, including exceptions, so the timer always comes
-               // back and the running flag is always cleared.
+               // back, the running flag is always cleared and the thread gets its priority back.
                FinishedBackgroundProcess();
+               Thread.CurrentThread.Priority = ThreadPriority.Normal;
 
             }
         }
@@ -1144,7 +1145,7 @@ namespace BackgroundProcessor
                         }
 
                         IniFile objIni = new IniFile(clsObjects.INIStatusFileName);
-                        objIni.Write("clsObjects.DataSync", "LastAttempt", System.DateTime.Now.ToString());
+                        objIni.Write("DataSync", "LastAttempt", System.DateTime.Now.ToString());
 
                         // initialize the main product database
                         clsObjects.MainProgramDB = new clsDBJet(clsObjects.MainProgramDBFile);

@@ -161,8 +161,8 @@ public class clsStringCode{
                 return "";
             }
 
-            //Convert the data to an array
-            var values = RawData.Split(new string[] { Delimiter }, StringSplitOptions.RemoveEmptyEntries);
+            //Convert the data to an array (in a run of at-signs the last two are the delimiter, so a value may end in one)
+            var values = System.Text.RegularExpressions.Regex.Split(RawData, Delimiter + "(?!@)");
 
             foreach (var tempLoopVar_Data in values) {
                 var Data = tempLoopVar_Data;
@@ -289,9 +289,10 @@ public class clsStringCode{
         }
 
         try {
-            var oLogFile = System.IO.File.CreateText(Filename);
-            oLogFile.WriteLine(Encode());
-            oLogFile.Close();
+            using (var oLogFile = System.IO.File.CreateText(Filename)) {
+                oLogFile.WriteLine(Encode());
+                oLogFile.Close();
+            }
             bRet = true;
         } catch (Exception ex) {
             clsDisplay.Unhandled(ex, Filename);
@@ -309,9 +310,10 @@ public class clsStringCode{
         }
 
         try {
-            System.IO.StreamWriter oLogFile = System.IO.File.AppendText(Filename);
-            oLogFile.WriteLine(Encode());
-            oLogFile.Close();
+            using (System.IO.StreamWriter oLogFile = System.IO.File.AppendText(Filename)) {
+                oLogFile.WriteLine(Encode());
+                oLogFile.Close();
+            }
             bRet = true;
         } catch (Exception ex) {
             clsDisplay.Unhandled(ex, Filename);
@@ -333,9 +335,8 @@ public class clsStringCode{
             System.IO.StreamReader oFile = System.IO.File.OpenText(Filename);
             string strData = oFile.ReadLine();
             oFile.Close();
-            // If the file is empty ReadLine gives null, so Init fails on Replace and the catch
-            // returns false.
-            Init(strData, EncryptKey);
+            // If the file is empty ReadLine gives null, which reads as no data.
+            Init(strData ?? "", EncryptKey);
             bRet = true;
         } catch (Exception ex) {
             clsDisplay.Unhandled(ex, Filename);

@@ -87,6 +87,7 @@ namespace BackgroundProcessor
             catch (Exception ex)
             {
                 Unhandled(ex, "clsTblSetting - OpenDB");
+                return false;
             }
             return true;
         }
@@ -245,7 +246,7 @@ namespace BackgroundProcessor
                                 // A non-zero ItemEncrypt marks ItemValue as ciphertext. Without a
                                 // key the ciphertext is returned as it is and an error is shown,
                                 // so callers get unreadable text rather than an empty string.
-                                if (reader.GetByte(1) != 0)
+                                if (reader.GetInt64(1) != 0)
                                 {
                                     if (_MyBlow != null)
                                     {
@@ -548,11 +549,12 @@ namespace BackgroundProcessor
                 }
 
                 ItemName = ItemName.ToUpper().Trim();
-                // A blank name is rejected before any SQL is built. The connection opened above is
-                // left open on this early return.
+                // A blank name is rejected before any SQL is built. A connection opened above is
+                // closed on this early return.
                 if (string.IsNullOrEmpty(ItemName))
                 {
                     Error(TableName + " - SetValue - Blank ItemName - " + ItemValue);
+                    if (!DBStatus) CloseDB();
                     return false;
                 }
 
@@ -684,11 +686,12 @@ namespace BackgroundProcessor
                 }
 
                 ItemName = ItemName.ToUpper().Trim();
-                // A blank name is rejected here. As in SetValue, this early return skips the close
-                // below.
+                // A blank name is rejected here. As in SetValue, a connection opened above is closed
+                // on this early return.
                 if (string.IsNullOrEmpty(ItemName))
                 {
                     Error(TableName + " - RemoveValue - Blank ItemName");
+                    if (!DBStatus) CloseDB();
                     return false;
                 }
 

@@ -78,11 +78,9 @@ namespace BackgroundProcessor
                 {
                     lblLastDataSync.Text = MyIniFile.Read("DataSync", "LastSuccessful");
                     lblLastDBBackup.Text = MyIniFile.Read("DataSync", "LastDBBackup");
-                    // NotifyIcon.Text is limited to 63 characters. A longer string throws, lands
-                    // in the catch below and leaves the licence labels unset. For example, a
-                    // 30-character server name plus the 14-character " - Last Sync: " leaves 19
-                    // characters for the date.
-                    notifyIcon.Text = clsObjects.ServerName + " - Last Sync: " + lblLastDataSync.Text;
+                    // NotifyIcon.Text is limited to 63 characters, so a longer text is cut there.
+                    string TipText = clsObjects.ServerName + " - Last Sync: " + lblLastDataSync.Text;
+                    notifyIcon.Text = TipText.Substring(0, Math.Min(TipText.Length, 63));
                 }
                 else
                 {
@@ -450,6 +448,7 @@ namespace BackgroundProcessor
 
         private void ApplyClientUpdate()
         {
+            bool UpdateStarted = false;
 
             try
             {
@@ -474,6 +473,7 @@ namespace BackgroundProcessor
                 MyProcess.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
                 MyProcess.StartInfo.Arguments = "/SILENT /SUPPRESSMSGBOXES";
                 MyProcess.Start();
+                UpdateStarted = true;
 
                 // The timer is disabled only after the installer has started. If the file is
                 // missing, the function returns before this point.
@@ -491,7 +491,8 @@ namespace BackgroundProcessor
             }
             finally
             {
-                clsMain.EnableProcessTimer();
+                // Once the installer runs the program is closing, so the timer stays off.
+                if (!UpdateStarted) clsMain.EnableProcessTimer();
             }
 
         }

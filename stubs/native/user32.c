@@ -8,5 +8,5 @@
 
 intptr_t GetSystemMenu(int hWnd, int bRevert) { return 0; }
 intptr_t GetMenuItemCount(int hMenu) { return 0; }
-intptr_t RemoveMenu(int hMenu, int nPosition, long wFlags) { return 0; }
+intptr_t RemoveMenu(int hMenu, int nPosition, int wFlags) { return 0; }
 intptr_t DrawMenuBar(int hWnd) { return 0; }

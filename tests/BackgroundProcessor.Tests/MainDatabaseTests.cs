@@ -78,6 +78,9 @@ namespace BackgroundProcessor.Tests
             Assert.NotEqual("hidden value", MainValue("SELECT ItemValue FROM Setting WHERE ItemName = 'SECRET'"));
             Assert.Equal(2L, MainValue("SELECT COUNT(*) FROM Setting"));
             Assert.Equal("", settings.GetValue("Missing"));
+
+            clsTblSetting unreachable = new clsTblSetting("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + clsCommon.Quote(Env.Folder + "none/missing.mdb"), "SETTING-KEY");
+            Assert.False(unreachable.OpenDB());
         }
 
         [Fact]

@@ -66,6 +66,10 @@ namespace BackgroundProcessor.Tests
             Assert.True(clsMain.LoadINI());
             Assert.Equal("sync-secret", clsObjects.DataSyncPassword);
             Assert.Equal("licence-secret", clsObjects.LicenseSyncPassword);
+
+            // a setting that can't be read fails the load
+            WriteProgramINI(Env.Folder, "7.5");
+            Assert.False(clsMain.LoadINI());
         }
 
         [Fact]
@@ -86,6 +90,29 @@ namespace BackgroundProcessor.Tests
             Assert.Equal(2002L, ini.ReadLong("DataSync", "NodeID"));
             Assert.Equal(45, ini.ReadInt("DataSync", "TimerMinutes"));
             Assert.Equal("typed-password", new BlowfishSimple(clsObjects.INIEncryptionKey).Decrypt(ini.Read("DataSync", "Password")));
+        }
+
+        [Fact]
+        public void StatusWindowShowsTheLicenceBesideALongServerName()
+        {
+            string strServerName = clsObjects.ServerName;
+            clsObjects.ComputerType = clsObjects.eComputerType.SingleUser;
+            clsObjects.myLicense = new clsLicense(clsObjects.INIEncryptionKey);
+            clsObjects.ServerName = "Head Office Background Processor";
+            new IniFile(clsObjects.INIStatusFileName).Write("DataSync", "LastSuccessful", DateTime.Now.ToString());
+            try
+            {
+                using (frmMain form = new frmMain())
+                {
+                    form.RefreshForm();
+                    Assert.Equal(clsObjects.myLicense.GetLicenseStatusString(clsObjects.myLicense.LicenseStatus), form.lblLicenseType.Text);
+                    Assert.StartsWith(clsObjects.ServerName + " - Last Sync: ", form.notifyIcon.Text);
+                }
+            }
+            finally
+            {
+                clsObjects.ServerName = strServerName;
+            }
         }
 
         [Fact]

@@ -105,7 +105,7 @@ namespace BackgroundProcessor.Tests
             string strFolder = clsCommon.AddLastBackSlash(Application.StartupPath).Replace("\\", "/");
             File.WriteAllText(strFolder + "BackgroundProcessor.ini", "[DataSync]\r\nTimerMinutes=30\r\nNodeID=1001\r\nIP=127.0.0.1\r\nPort=" + DataPort +
                 "\r\n\r\n[LicenseSync]\r\nTimerMinutes=60\r\nIP=127.0.0.1\r\nPort=" + LicensePort +
-                "\r\nPassword=" + new BlowfishSimple(clsObjects.INIEncryptionKey).Encrypt("licence-password") + "\r\n");
+                "\r\nPassword=" + new BlowfishSimple(clsObjects.INIEncryptionKey).Encrypt("licence-password") + "\r\n\r\n[Log]\r\nLevel=30\r\n");
             File.WriteAllText(strFolder + "Materials Manager.ini", "[Computer]\r\nType=1\r\n[Files]\r\nDatabaseFile=" + Env.MainDBFile + "\r\n");
             File.Delete(strFolder + "BackgroundProcessorStatus.ini");
             File.Delete(strFolder + "Logs/BackgroundProcessor.log");

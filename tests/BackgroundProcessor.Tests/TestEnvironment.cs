@@ -32,6 +32,7 @@ namespace BackgroundProcessor.Tests
             clsLog.LogFolder = Folder + "Logs\\";
             clsLog.LogFilename = "BackgroundProcessor.log";
             clsLog.Init();
+            clsLog.LogLevel = clsLog.eLogLevel.All;
             clsObjects.MainForm = null;
             clsObjects.DataSync = null;
             clsObjects.BackgroundRunning = false;
