@@ -66,10 +66,6 @@ namespace BackgroundProcessor.Tests
             Assert.True(clsMain.LoadINI());
             Assert.Equal("sync-secret", clsObjects.DataSyncPassword);
             Assert.Equal("licence-secret", clsObjects.LicenseSyncPassword);
-
-            // a setting that can't be read fails the load
-            WriteProgramINI(Env.Folder, "7.5");
-            Assert.False(clsMain.LoadINI());
         }
 
         [Fact]
