@@ -70,6 +70,7 @@ namespace BackgroundProcessor.Tests
             Assert.Equal(1001L, received.GetInt64("NodeID"));
 
             Assert.True(new clsStringCode(strSent, "OTHER-KEY").IsEmpty());
+            Assert.Equal("", new BlowfishSimple("KEY-1").Decrypt(""));
 
             // a value may end in an at-sign without eating the next field's delimiter
             clsStringCode action = new clsStringCode();
@@ -77,7 +78,6 @@ namespace BackgroundProcessor.Tests
             action.AddField("Status", true);
             Assert.Equal("mail to shop@", action.GetString("Msg"));
             Assert.True(action.GetBoolean("Status"));
-            Assert.Equal("", new BlowfishSimple("KEY-1").Decrypt(""));
         }
     }
 }
