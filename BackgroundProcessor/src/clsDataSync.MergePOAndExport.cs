@@ -125,7 +125,6 @@ namespace BackgroundProcessor
 
                         // Only close out a PO if it has been sent
 
-                        bool POHeaderExists = false;
                         cSQL = new clsSQLStatement("POHeader", clsSQLStatement.eStatementType.Select, clsSQLStatement.eDBType.SQL);
                         cSQL.AddField("Status");
                         cSQL.AddWhere(FieldName2, POHeaderID);
@@ -146,7 +145,6 @@ namespace BackgroundProcessor
                             if (reader3.GetByte(reader3.GetOrdinal("Status")) == (byte)eVendorPOStatus.POAbandoned) continue;
                         }
 
-                        bool PODetailExists = false;
                         float QtyOrdered = 0;
                         float QtyBackOrder = 0;
                         cSQL = new clsSQLStatement("PODetail", clsSQLStatement.eStatementType.Select, clsSQLStatement.eDBType.SQL);

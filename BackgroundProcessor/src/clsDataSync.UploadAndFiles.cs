@@ -516,7 +516,7 @@ namespace BackgroundProcessor
 
 
             bool R = false;
-            byte[] EncrptFileBytes1 = null;
+            byte[] ChunkBytes = null;
 
             clsStringCode tmpCode = new clsStringCode("", "");
             tmpCode.AddField("NodeID", DataSyncNodeID);
@@ -548,7 +548,7 @@ namespace BackgroundProcessor
                 int FileBytes = ServerFileSize;
                 int Position = 0;
                 int Request;
-                bool FailBool = false;
+                bool Failed = false;
                 string InfoCode = "";
 
                 using (FileStream FileWriter = new FileStream(LocalFileName, FileMode.Create, FileAccess.Write))
@@ -561,12 +561,12 @@ namespace BackgroundProcessor
                         // Request the smaller of the remaining file size and the chunk size...
                         Request = Math.Min(ChunkSize, FileBytes);
 
-                        EncrptFileBytes1 = serviceClient.GetFileChunk(EncryptServerCode, ServerFilename, Position, Request, out FailBool, out InfoCode);
+                        ChunkBytes = serviceClient.GetFileChunk(EncryptServerCode, ServerFilename, Position, Request, out Failed, out InfoCode);
 
 
                         clsStringCode tmpCode2 = new clsStringCode(InfoCode, "");
 
-                        if (FailBool)
+                        if (Failed)
                         {
                             SyncFailed(tmpCode2.GetString("Msg"));
                             goto CloseBye;
@@ -575,7 +575,7 @@ namespace BackgroundProcessor
 
                         // Write file data to disk
 
-                        FileWriter.Write(EncrptFileBytes1, 0, EncrptFileBytes1.Length);
+                        FileWriter.Write(ChunkBytes, 0, ChunkBytes.Length);
 
                         Position = Position + Request;
                         FileBytes = FileBytes - Request;
@@ -644,7 +644,7 @@ namespace BackgroundProcessor
 
 
             bool R = false;
-            byte[] EncrptFileBytes = null;
+            byte[] BytesComp = null;
 
             clsStringCode tmpCode = new clsStringCode("", "");
             tmpCode.AddField("NodeID", DataSyncNodeID);
@@ -676,7 +676,7 @@ namespace BackgroundProcessor
                 int FileBytes = ServerFileSize;
                 int Position = 0;
                 int Request;
-                bool FailBool = false;
+                bool Failed = false;
                 string InfoCode = "";
 
                 using (FileStream FileWriter = new FileStream(LocalFileName, FileMode.Create, FileAccess.Write))
@@ -689,12 +689,12 @@ namespace BackgroundProcessor
                         // Request the smaller of the remaining file size and the chunk size...
                         Request = Math.Min(ChunkSize, FileBytes);
 
-                        EncrptFileBytes = serviceClient.GetFileChunkComp(EncryptServerCode, ServerFilename, Position, Request, out FailBool, out InfoCode);
+                        BytesComp = serviceClient.GetFileChunkComp(EncryptServerCode, ServerFilename, Position, Request, out Failed, out InfoCode);
 
 
                         clsStringCode tmpCode2 = new clsStringCode(InfoCode, "");
 
-                        if (FailBool)
+                        if (Failed)
                         {
                             SyncFailed(tmpCode2.GetString("Msg"));
                             goto CloseBye;
@@ -702,9 +702,7 @@ namespace BackgroundProcessor
 
 
                         // Write file data to disk
-                        var BytesComp = EncrptFileBytes;
                         // no file encryption during transit
-                        EncrptFileBytes = null;
 
                         var BytesUncomp = Xceed.Compression.QuickCompression.Decompress(BytesComp);
                         BytesComp = null;
@@ -817,9 +815,8 @@ namespace BackgroundProcessor
                 int FileBytes = LocalFileLength;
                 int Position = 0;
                 int Request;
-                bool Fail1 = false;
-                byte[] EncrypFileBytes = new byte[] { };
-                var FileBytes1 = EncrypFileBytes;
+                bool Saved = false;
+                byte[] ChunkBytes = new byte[] { };
                 // transmit unencrypted and switch back to conventional security - encrypted bytes take too long...
 
                 // Upload chunks of the file until all of it has been uploaded...
@@ -834,22 +831,21 @@ namespace BackgroundProcessor
                         Request = Math.Min(ChunkSize, FileBytes);
 
                         // Prepare file data
-                        EncrypFileBytes = new byte[Request];
+                        ChunkBytes = new byte[Request];
                         FileReader.Position = Position;
-                        FileReader.Read(EncrypFileBytes, 0, Request);
+                        FileReader.Read(ChunkBytes, 0, Request);
 
-                        FileBytes1 = EncrypFileBytes;
                         // no file encryption during transmission
 
 
 
                         // Send file chunk to the server...
-                        Fail1 = serviceClient.SaveFileChunk(EncryptServerCode, ServerFilename, Position, FileBytes1, out InfoCode);
+                        Saved = serviceClient.SaveFileChunk(EncryptServerCode, ServerFilename, Position, ChunkBytes, out InfoCode);
 
 
                         clsStringCode tmpCode2 = new clsStringCode(InfoCode, "");
 
-                        if (!Fail1)
+                        if (!Saved)
                         {
                             // the upload has failed...
                             SyncFailed(tmpCode2.GetString("Msg"));
@@ -940,8 +936,8 @@ namespace BackgroundProcessor
                 int FileBytes = LocalFileLength;
                 int Position = 0;
                 int Request;
-                bool Fail1 = false;
-                byte[] EncrypFileBytes = new byte[] { };
+                bool Saved = false;
+                byte[] BytesUncomp = new byte[] { };
 
 
 
@@ -957,26 +953,24 @@ namespace BackgroundProcessor
                         Request = Math.Min(ChunkSize, FileBytes);
 
                         // Prepare file data
-                        EncrypFileBytes = new byte[Request];
+                        BytesUncomp = new byte[Request];
                         FileReader.Position = Position;
-                        FileReader.Read(EncrypFileBytes, 0, Request);
+                        FileReader.Read(BytesUncomp, 0, Request);
 
-                        var Bytes1 = EncrypFileBytes;
                         // no file encryption during transit
-                        EncrypFileBytes = null;
 
-                        var Bytes2 = Xceed.Compression.QuickCompression.Compress(Bytes1);
-                        Bytes1 = null;
+                        var BytesComp = Xceed.Compression.QuickCompression.Compress(BytesUncomp);
+                        BytesUncomp = null;
 
 
 
                         // Send file chunk to the server...
-                        Fail1 = serviceClient.SaveFileChunkComp(EncryptServerCode, ServerFilename, Position, Bytes2, out InfoCode);
+                        Saved = serviceClient.SaveFileChunkComp(EncryptServerCode, ServerFilename, Position, BytesComp, out InfoCode);
 
 
                         clsStringCode tmpCode2 = new clsStringCode(InfoCode, "");
 
-                        if (!Fail1)
+                        if (!Saved)
                         {
                             // the upload has failed...
                             SyncFailed(tmpCode2.GetString("Msg"));

@@ -309,7 +309,7 @@ namespace BackgroundProcessor
                 Note("Logged in");
 
                 clsLog.eLogLevel serverLogLevel = (clsLog.eLogLevel)response.GetInt32("LogLevel");
-                if ((int)serverLogLevel > (int)clsLog.LogLevel)
+                if (serverLogLevel > clsLog.LogLevel)
                 {
                     clsLog.LogLevel = serverLogLevel;
                     LogAdd("Logging Level Set to: " + clsLog.LogLevel);

@@ -164,8 +164,7 @@ public class clsStringCode{
             //Convert the data to an array (in a run of at-signs the last two are the delimiter, so a value may end in one)
             var values = System.Text.RegularExpressions.Regex.Split(RawData, Delimiter + "(?!@)");
 
-            foreach (var tempLoopVar_Data in values) {
-                var Data = tempLoopVar_Data;
+            foreach (var Data in values) {
                 //split this out...   The left side is the string value
                 var part = Data.Split(chrSubDelimiter);
                 if (part[0].Trim().ToUpper() == FieldName) {
