@@ -336,8 +336,7 @@ namespace BackgroundProcessor
 
                 clsObjects.DisableBackgroundCheckBox = objIni.ReadBool("Background", "StartDisabled");
 
-                int Temp = objIni.ReadByte("Log", "Level");
-                clsLog.LogLevel = (clsLog.eLogLevel)Temp;
+                clsLog.LogLevel = (clsLog.eLogLevel)objIni.ReadByte("Log", "Level");
 
                 clsLog.LogMemAvailable = objIni.ReadBool("Log", "MemAvailable");
                 clsObjects.LogBackgroundEvent = objIni.ReadBool("Log", "BackgroundEvent");

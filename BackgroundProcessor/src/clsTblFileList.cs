@@ -351,7 +351,7 @@ namespace BackgroundProcessor
 			return blnResult;
 		}
 
-		public bool DBToRec(System.Data.SQLite.SQLiteDataReader readBase, out URFileList Rec)
+		public bool DBToRec(System.Data.SQLite.SQLiteDataReader reader, out URFileList Rec)
 		{
 			bool blnResult = false;
 			string strFieldName = "";
@@ -360,19 +360,19 @@ namespace BackgroundProcessor
 			try
 			{
 				strFieldName = "Filename";
-				Rec.Filename = readBase.GetString(readBase.GetOrdinal(strFieldName));
+				Rec.Filename = reader.GetString(reader.GetOrdinal(strFieldName));
 
 				strFieldName = "WriteTimeStamp";
-				Rec.WriteTimeStamp = clsCommon.TicksToDate(readBase.GetInt64(readBase.GetOrdinal(strFieldName)));
+				Rec.WriteTimeStamp = clsCommon.TicksToDate(reader.GetInt64(reader.GetOrdinal(strFieldName)));
 
 				strFieldName = "FileSize";
 				// Read as Int32, while the size is stored as a 64-bit value. This matches the int
 				// FileSize field of URFileList.
-				Rec.FileSize = readBase.GetInt32(readBase.GetOrdinal(strFieldName));
+				Rec.FileSize = reader.GetInt32(reader.GetOrdinal(strFieldName));
 
 				strFieldName = "Action";
 				// Any stored number is cast to eAction, even one that is not a defined value.
-				Rec.Action = (eAction)readBase.GetInt64(readBase.GetOrdinal(strFieldName));
+				Rec.Action = (eAction)reader.GetInt64(reader.GetOrdinal(strFieldName));
 
 				blnResult = true;
 			}

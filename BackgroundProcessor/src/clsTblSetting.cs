@@ -748,7 +748,7 @@ namespace BackgroundProcessor
             clsLog.LogAdd(msg);
         }
 
-        public void Node(string msg)
+        public void Note(string msg)
         {
             clsDisplay.Note(msg);
         }

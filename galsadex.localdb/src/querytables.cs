@@ -15,7 +15,7 @@ namespace galsadex.localdb
 
         public void getTables(bool checklastdate)
         {            
-            string[] t1 = new string[] { "UP18POHeader", "UP18PODetail", "UP18ROHeader", "UP18RODetail", "UP18Product" ,"Up18Technician"}; 
+            string[] tables = new string[] { "UP18POHeader", "UP18PODetail", "UP18ROHeader", "UP18RODetail", "UP18Product" ,"Up18Technician"}; 
             // m_exepath is joined by plain concatenation here and below, so it must end with a
             // path separator.
             string constr = "Provider = Microsoft.Jet.OLEDB.4.0;Data Source =" + this.m_exepath + this.m_mdbname;
@@ -45,20 +45,20 @@ namespace galsadex.localdb
             string sStatus = "";
             int iNotOk = 0;
             // Both files are overwritten on each run, so earlier errors and exports are not kept.
-            using (System.IO.StreamWriter sw2 = new System.IO.StreamWriter(this.m_exepath + "errorlog.txt"))
+            using (System.IO.StreamWriter errorlog = new System.IO.StreamWriter(this.m_exepath + "errorlog.txt"))
             {
                 using (System.IO.StreamWriter sw = new System.IO.StreamWriter(this.m_exepath + this.m_shopid + ".xmldb"))
                 {
                     sw.WriteLine("<data>");
-                    for (int i = 0; i < t1.Count(); i++)
+                    for (int i = 0; i < tables.Count(); i++)
                     {
-                        Console.WriteLine("table: " + t1[i]);
-                        sStatus = getTable1(constr, t1[i], lastdate, sw, sw2);
+                        Console.WriteLine("table: " + tables[i]);
+                        sStatus = getTable1(constr, tables[i], lastdate, sw, errorlog);
                         // Any status other than "OK" counts as a failed table and blocks the
                         // last-date update below.
                         if (!sStatus.Equals("OK"))
                         {
-                            sw.WriteLine("<error dataset=\"" + t1[i] + "\">" + sStatus + "</error>");
+                            sw.WriteLine("<error dataset=\"" + tables[i] + "\">" + sStatus + "</error>");
                             iNotOk++;
                         }
                         else
@@ -92,17 +92,17 @@ namespace galsadex.localdb
         /// <summary>
         /// Executes select stmt and writes the data as xml to the writer
         /// </summary>
-        public string getTable1(string connstr, string filename, string lastdate, System.IO.StreamWriter sw, System.IO.StreamWriter sw2)
+        public string getTable1(string connstr, string tablename, string lastdate, System.IO.StreamWriter sw, System.IO.StreamWriter errorlog)
         {
             // Table names are concatenated into the SQL text unquoted, so only names from the
             // fixed list in getTables should reach here.
-            string sqltext = "select * from " + filename;
+            string sqltext = "select * from " + tablename;
             if (lastdate.Length > 0)
             {
                 // The positional ? placeholder is bound by order, not by the "@lastdate" name
                 // given below. Rows updated on the last run date itself are exported again because
                 // of >=.
-                sqltext = "select * from " + filename + " where dateupdated>=?";
+                sqltext = "select * from " + tablename + " where dateupdated>=?";
             }
             
             string status = "OK";
@@ -150,7 +150,7 @@ namespace galsadex.localdb
                     int iRowCnt = 1;
                     while (dr.Read())
                     {
-                        StringBuilder sb_row = new StringBuilder("<r fn=\"" + filename + "\" cnt=\"" + iRowCnt + "\" ");
+                        StringBuilder sb_row = new StringBuilder("<r fn=\"" + tablename + "\" cnt=\"" + iRowCnt + "\" ");
                         
                         try
                         {
@@ -191,8 +191,8 @@ namespace galsadex.localdb
                         {
                             // A failing row is logged and skipped; the table still counts as OK,
                             // and iRowCnt is not advanced, so the next row reuses that number.
-                            sw2.WriteLine(filename + ": row=" + iRowCnt + ": " + ex1.Message);
-                            sw2.WriteLine(ex1.Message + "; fld=" + src_fldname + "; val=" + src_fldvalue + "; origval=" + src_origval);
+                            errorlog.WriteLine(tablename + ": row=" + iRowCnt + ": " + ex1.Message);
+                            errorlog.WriteLine(ex1.Message + "; fld=" + src_fldname + "; val=" + src_fldvalue + "; origval=" + src_origval);
                         }
                     }
                 }
