@@ -649,7 +649,7 @@ namespace BackgroundProcessor
 
                                 objSQL = new clsSQLStatement(TableName, clsSQLStatement.eStatementType.Update, clsSQLStatement.eDBType.JET);
                                 objSQL.AddField("Description", objReader.GetString(objReader.GetOrdinal("Description")));
-                                objSQL.AddField("ProductID", (long)objReader.GetInt32(objReader.GetOrdinal("ProductID")));
+                                objSQL.AddField("ProductID", objReader.GetInt32(objReader.GetOrdinal("ProductID")));
                                 objSQL.AddField("Street1", objReader.GetString(objReader.GetOrdinal("Street1")));
                                 objSQL.AddField("Street2", objReader.GetString(objReader.GetOrdinal("Street2")));
                                 objSQL.AddField("City", objReader.GetString(objReader.GetOrdinal("City")));

@@ -164,28 +164,28 @@ namespace BackgroundProcessor
 										if (MDBDataReader.IsDBNull(intCol)) {
 											cS.AddField(strColName, 0L);
 										} else {
-											cS.AddField(strColName, (long)MDBDataReader.GetByte(intCol));
+											cS.AddField(strColName, MDBDataReader.GetByte(intCol));
 										}
 
 									} else if (colType == typeof(Int32)) {
 										if (MDBDataReader.IsDBNull(intCol)) {
 											cS.AddField(strColName, 0L);
 										} else {
-											cS.AddField(strColName, (long)MDBDataReader.GetInt32(intCol));
+											cS.AddField(strColName, MDBDataReader.GetInt32(intCol));
 										}
 
 									} else if (colType == typeof(Int16)) {
 										if (MDBDataReader.IsDBNull(intCol)) {
 											cS.AddField(strColName, 0L);
 										} else {
-											cS.AddField(strColName, (long)MDBDataReader.GetInt16(intCol));
+											cS.AddField(strColName, MDBDataReader.GetInt16(intCol));
 										}
 
 									} else if (colType == typeof(int)) {
 										if (MDBDataReader.IsDBNull(intCol)) {
 											cS.AddField(strColName, 0L);
 										} else {
-											cS.AddField(strColName, (long)MDBDataReader.GetInt32(intCol));
+											cS.AddField(strColName, MDBDataReader.GetInt32(intCol));
 										}
 
 									} else if (colType == typeof(Int64)) {
@@ -210,7 +210,7 @@ namespace BackgroundProcessor
 										} else {
 											// Single-precision values are widened to double before
 											// insert.
-											cS.AddField(strColName, (double)MDBDataReader.GetFloat(intCol));
+											cS.AddField(strColName, MDBDataReader.GetFloat(intCol));
 										}
 
 									} else if (colType == typeof(double)) {

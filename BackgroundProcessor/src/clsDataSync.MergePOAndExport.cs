@@ -185,7 +185,7 @@ namespace BackgroundProcessor
                         if (NewBackOrder < 0) NewBackOrder = 0;
 
                         cSQL = new clsSQLStatement("PODetail", clsSQLStatement.eStatementType.Update, clsSQLStatement.eDBType.SQL);
-                        cSQL.AddField("QtyBackOrder", (double)NewBackOrder);
+                        cSQL.AddField("QtyBackOrder", NewBackOrder);
                         cSQL.AddField("DateUpdated", DateTime.Now);
                         cSQL.AddWhere(FieldName2, POHeaderID);
                         cSQL.AddWhere(FieldName3, PODetailID);
@@ -476,7 +476,7 @@ namespace BackgroundProcessor
 
                 using (OleDbCommand cmd = new OleDbCommand(strSQL, conn))
                 {
-                    rtn = (Int64)clsCommon.ObjectToInt64(cmd.ExecuteScalar());
+                    rtn = clsCommon.ObjectToInt64(cmd.ExecuteScalar());
                 }
 
                 conn.Close();

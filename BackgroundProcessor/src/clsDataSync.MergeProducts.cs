@@ -68,7 +68,7 @@ namespace BackgroundProcessor
 
                                 clsSQLStatement mSQLStatement = new clsSQLStatement(TableName, clsSQLStatement.eStatementType.Select, clsSQLStatement.eDBType.MDB);
                                 mSQLStatement.AddField(mKeyFieldID);
-                                mSQLStatement.AddWhere(mKeyFieldID, (long)mID);
+                                mSQLStatement.AddWhere(mKeyFieldID, mID);
 
                                 mSQL = mSQLStatement.GenerateSQL();
 
@@ -90,13 +90,13 @@ namespace BackgroundProcessor
                                 // with the local time.
                                 mSQLStatement.AddField("DateUpdated", clsCommon.TicksToDate(mDataReaderSQLite.GetInt64(mDataReaderSQLite.GetOrdinal("DateUpdated"))));
                                 mSQLStatement.AddField("ClassComment", mDataReaderSQLite.GetString(mDataReaderSQLite.GetOrdinal("ClassComment")));
-                                mSQLStatement.AddWhere(mKeyFieldID, (long)mID);
+                                mSQLStatement.AddWhere(mKeyFieldID, mID);
 
                                 if (mMDBRecordExists == false)
                                 {
                                     mSQLStatement.SQLType = clsSQLStatement.eStatementType.Insert;
 
-                                    mSQLStatement.AddField(mKeyFieldID, (long)mID);
+                                    mSQLStatement.AddField(mKeyFieldID, mID);
                                 }
 
                                 mSQL = mSQLStatement.GenerateSQL();
@@ -256,9 +256,9 @@ namespace BackgroundProcessor
                                 mSQLStatement.AddField("ClassID", mDataReaderSQLite.GetInt64(mDataReaderSQLite.GetOrdinal("ClassID")));
                                 mSQLStatement.AddField("Category1", mDataReaderSQLite.GetString(mDataReaderSQLite.GetOrdinal("Category1")));
                                 mSQLStatement.AddField("Category2", mDataReaderSQLite.GetString(mDataReaderSQLite.GetOrdinal("Category2")));
-                                mSQLStatement.AddField("POStatusID", (long)mDataReaderSQLite.GetByte(mDataReaderSQLite.GetOrdinal("POStatusID")));
-                                mSQLStatement.AddField("CostOwner", (long)mDataReaderSQLite.GetByte(mDataReaderSQLite.GetOrdinal("CostOwner")));
-                                mSQLStatement.AddField("ListPriceOwner", (long)mDataReaderSQLite.GetByte(mDataReaderSQLite.GetOrdinal("ListPriceOwner")));
+                                mSQLStatement.AddField("POStatusID", mDataReaderSQLite.GetByte(mDataReaderSQLite.GetOrdinal("POStatusID")));
+                                mSQLStatement.AddField("CostOwner", mDataReaderSQLite.GetByte(mDataReaderSQLite.GetOrdinal("CostOwner")));
+                                mSQLStatement.AddField("ListPriceOwner", mDataReaderSQLite.GetByte(mDataReaderSQLite.GetOrdinal("ListPriceOwner")));
 
                                 // The Suggest fields are always refreshed from SQLite. The live
                                 // Barcode, ListPrice and ReorderPoint below are written only under

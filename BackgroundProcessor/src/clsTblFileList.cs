@@ -401,7 +401,7 @@ namespace BackgroundProcessor
 				steSQL.AddField(strFieldName, clsCommon.DateToTicks( Rec.WriteTimeStamp));
 
 				strFieldName = "FileSize";
-				steSQL.AddField(strFieldName, (long)Rec.FileSize);
+				steSQL.AddField(strFieldName, Rec.FileSize);
 
 				strFieldName = "Action";
 				steSQL.AddField(strFieldName, (long)Rec.Action);
