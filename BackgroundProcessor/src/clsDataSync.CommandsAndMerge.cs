@@ -269,7 +269,7 @@ namespace BackgroundProcessor
                 try
                 {
                     objCommand.CommandText = strSQL;
-                    int Qty = objCommand.ExecuteNonQuery();
+                    int AffectedRows = objCommand.ExecuteNonQuery();
                 }
                 catch (Exception ex)
                 {
@@ -306,10 +306,10 @@ namespace BackgroundProcessor
                 try
                 {
                     objCommand.CommandText = strSQL;
-                    int Qty = objCommand.ExecuteNonQuery();
-                    if (Qty != 1)
+                    int AffectedRows = objCommand.ExecuteNonQuery();
+                    if (AffectedRows != 1)
                     {
-                        SyncFailed("UpdateMetaEntry updated " + Qty.ToString() + " rows");
+                        SyncFailed("UpdateMetaEntry updated " + AffectedRows.ToString() + " rows");
                         goto PROC_EXIT;
                     }
                 }
@@ -335,10 +335,10 @@ namespace BackgroundProcessor
                 try
                 {
                     objCommand.CommandText = strSQL;
-                    int Qty = objCommand.ExecuteNonQuery();
-                    if (Qty != 1)
+                    int AffectedRows = objCommand.ExecuteNonQuery();
+                    if (AffectedRows != 1)
                     {
-                        SyncFailed("UpdateMetaEntry inserted " + Qty.ToString() + " rows");
+                        SyncFailed("UpdateMetaEntry inserted " + AffectedRows.ToString() + " rows");
                         goto PROC_EXIT;
                     }
                 }
@@ -373,7 +373,7 @@ namespace BackgroundProcessor
             try
             {
                 objCommand.CommandText = strSQL;
-                int Qty = objCommand.ExecuteNonQuery();
+                int AffectedRows = objCommand.ExecuteNonQuery();
             }
             catch (Exception ex)
             {
@@ -670,10 +670,10 @@ namespace BackgroundProcessor
                                 strSQL = objSQL.GenerateSQL();
                                 using (OleDbCommand JetCommand = new OleDbCommand(strSQL, JetConnection))
                                 {
-                                    int Qty = JetCommand.ExecuteNonQuery();
-                                    if (Qty != 1)
+                                    int AffectedRows = JetCommand.ExecuteNonQuery();
+                                    if (AffectedRows != 1)
                                     {
-                                        SyncFailed("MergeSyncAuthWithMDB - " + TableName + " - ID " + ID + ", " + Qty.ToString() + " rows updated - expecting 1 (update from SQLite)");
+                                        SyncFailed("MergeSyncAuthWithMDB - " + TableName + " - ID " + ID + ", " + AffectedRows.ToString() + " rows updated - expecting 1 (update from SQLite)");
                                         goto LOAD_EXIT;
                                     }
                                 }
@@ -767,10 +767,10 @@ namespace BackgroundProcessor
                                 strSQL = objSQL.GenerateSQL();
                                 using (OleDbCommand JetCommand = new OleDbCommand(strSQL, JetConnection))
                                 {
-                                    int Qty = JetCommand.ExecuteNonQuery();
-                                    if (Qty != 1)
+                                    int AffectedRows = JetCommand.ExecuteNonQuery();
+                                    if (AffectedRows != 1)
                                     {
-                                        SyncFailed("MergeUseLocationWithMDB - " + TableName + " - ID " + ID + ", " + Qty.ToString() + " rows updated - expecting 1 (update from SQLite)");
+                                        SyncFailed("MergeUseLocationWithMDB - " + TableName + " - ID " + ID + ", " + AffectedRows.ToString() + " rows updated - expecting 1 (update from SQLite)");
                                         goto LOAD_EXIT;
                                     }
                                 }
@@ -823,10 +823,10 @@ namespace BackgroundProcessor
                                     strSQL = objSQL.GenerateSQL();
                                     using (OleDbCommand UpdateCommand = new OleDbCommand(strSQL, JetConnection))
                                     {
-                                        int Qty = UpdateCommand.ExecuteNonQuery();
-                                        if (Qty != 1)
+                                        int AffectedRows = UpdateCommand.ExecuteNonQuery();
+                                        if (AffectedRows != 1)
                                         {
-                                            SyncFailed("MergeUseLocationWithMDB - " + TableName + " - ID " + ID + ", " + Qty.ToString() + " rows updated - expecting 1 (owner change)");
+                                            SyncFailed("MergeUseLocationWithMDB - " + TableName + " - ID " + ID + ", " + AffectedRows.ToString() + " rows updated - expecting 1 (owner change)");
                                             goto LOAD_EXIT;
                                         }
                                     }

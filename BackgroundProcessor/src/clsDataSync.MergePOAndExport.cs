@@ -110,10 +110,10 @@ namespace BackgroundProcessor
                             strSQL = cSQL.GenerateSQL();
                             using (OleDbCommand cmd2 = new OleDbCommand(strSQL, conn))
                             {
-                                int r2 = cmd2.ExecuteNonQuery();
-                                if (r2 != 1)
+                                int AffectedRows = cmd2.ExecuteNonQuery();
+                                if (AffectedRows != 1)
                                 {
-                                    SyncFailed("MergePOConfirmDetailWithMDB - " + TableName + " - ID " + POConfirmHeader + ", " + POHeaderID + ", " + PODetailID + " - " + r2.ToString() + " rows updated - expecting 1 (update from SQLite)");
+                                    SyncFailed("MergePOConfirmDetailWithMDB - " + TableName + " - ID " + POConfirmHeader + ", " + POHeaderID + ", " + PODetailID + " - " + AffectedRows.ToString() + " rows updated - expecting 1 (update from SQLite)");
                                     return rtn;
                                 }
                             }
@@ -192,10 +192,10 @@ namespace BackgroundProcessor
                         strSQL = cSQL.GenerateSQL();
                         using (OleDbCommand cmd2 = new OleDbCommand(strSQL, conn))
                         {
-                            int r2 = cmd2.ExecuteNonQuery();
-                            if (r2 != 1)
+                            int AffectedRows = cmd2.ExecuteNonQuery();
+                            if (AffectedRows != 1)
                             {
-                                SyncFailed("MergePOConfirmDetailWithMDB - " + TableName + " - ID " + POHeaderID + ", " + PODetailID + " - " + r2.ToString() + " rows updated - expecting 1 (update from SQLite)");
+                                SyncFailed("MergePOConfirmDetailWithMDB - " + TableName + " - ID " + POHeaderID + ", " + PODetailID + " - " + AffectedRows.ToString() + " rows updated - expecting 1 (update from SQLite)");
                                 return rtn;
                             }
                         }
@@ -312,10 +312,10 @@ namespace BackgroundProcessor
                         strSQL = cSQL.GenerateSQL();
                         using (OleDbCommand cmd2 = new OleDbCommand(strSQL, conn))
                         {
-                            int r2 = cmd2.ExecuteNonQuery();
-                            if (r2 != 1)
+                            int AffectedRows = cmd2.ExecuteNonQuery();
+                            if (AffectedRows != 1)
                             {
-                                SyncFailed("MergePOConfirmHeaderWithMDB - " + TableName + " - ID " + POConfirmHeader + ", " + r2.ToString() + " rows updated - expecting 1 (update from SQLite)");
+                                SyncFailed("MergePOConfirmHeaderWithMDB - " + TableName + " - ID " + POConfirmHeader + ", " + AffectedRows.ToString() + " rows updated - expecting 1 (update from SQLite)");
                                 return rtn;
                             }
                         }
@@ -330,10 +330,10 @@ namespace BackgroundProcessor
                             strSQL = cSQL.GenerateSQL();
                             using (OleDbCommand cmd2 = new OleDbCommand(strSQL, conn))
                             {
-                                int r2 = cmd2.ExecuteNonQuery();
-                                if (r2 != 1)
+                                int AffectedRows = cmd2.ExecuteNonQuery();
+                                if (AffectedRows != 1)
                                 {
-                                    SyncFailed("MergePOConfirmHeaderWithMDB - " + TableName + " - ID " + POConfirmHeader + ", " + r2.ToString() + " rows updated - expecting 1 (update from SQLite)");
+                                    SyncFailed("MergePOConfirmHeaderWithMDB - " + TableName + " - ID " + POConfirmHeader + ", " + AffectedRows.ToString() + " rows updated - expecting 1 (update from SQLite)");
                                     return rtn;
                                 }
                             }
